@@ -71,8 +71,8 @@ namespace Quatevia.Tools
             if (src.Length == 0 || srcLength == 0 || _rsaCryptoServiceProvider == null)
                 return 0;
 
-            int loopCount = src.Length / encryptableBlockSize;
-            if (src.Length % encryptableBlockSize > 0)
+            int loopCount = srcLength / encryptableBlockSize;
+            if (srcLength % encryptableBlockSize > 0)
                 loopCount++;
 
             int sizeOut = loopCount * encryptedBlockSize;
@@ -82,7 +82,7 @@ namespace Quatevia.Tools
             int i = 0, srcOffsetBis = srcOffset, dstOffsetCur = 0;
             while (i < loopCount)
             {
-                byte[] encrypted = _rsaCryptoServiceProvider.Encrypt(Library.GetByteArrayRange(src, srcOffsetBis, encryptableBlockSize), false);
+                byte[] encrypted = _rsaCryptoServiceProvider.Encrypt(Library.GetByteArrayRange(src, srcOffsetBis, Math.Min(encryptableBlockSize, srcOffset + srcLength - srcOffsetBis)), false);
                 Library.CopyByteArray(encrypted, 0, dst, dstOffsetCur, encryptedBlockSize);
                 i++;
                 srcOffsetBis += encryptableBlockSize;

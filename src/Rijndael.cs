@@ -50,11 +50,9 @@ namespace Quatevia.Tools
             ICryptoTransform decryptor = _keys.RijndaelManaged.CreateDecryptor(_keys.RijndaelManaged.Key, _keys.RijndaelManaged.IV);
             MemoryStream input = new MemoryStream(data);
             CryptoStream test = new CryptoStream(input, decryptor, CryptoStreamMode.Read);
-
-            byte[] result = new byte[data.Length];
-            test.Read(result, 0, result.Length);
-
-            return result;
+            MemoryStream output = new MemoryStream();
+            test.CopyTo(output);
+            return output.ToArray();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
