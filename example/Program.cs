@@ -14,8 +14,8 @@ namespace Quatevia.Tools.Example
             byte[] text = Encoding.UTF8.GetBytes("A text to keep secret.");
 
             RSA rsa = new RSA();
-            byte[] rsaEncrypted = rsa.Encrypt(text);
-            Console.WriteLine("RSA: " + Encoding.UTF8.GetString(new RSA(rsa.PublicKey).Decrypt(rsaEncrypted)));
+            byte[] rsaEncrypted = new RSA(rsa.PublicKey).Encrypt(text);
+            Console.WriteLine("RSA: " + Encoding.UTF8.GetString(rsa.Decrypt(rsaEncrypted)));
 
             Rijndael rijndael = new Rijndael();
             byte[] keys = rijndael.UsedKeys;

@@ -39,7 +39,7 @@ namespace Quatevia.Tools
         public string PublicKey
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return _rsaCryptoServiceProvider.ToXmlString(true); }
+            get { return _rsaCryptoServiceProvider.ToXmlString(false); }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

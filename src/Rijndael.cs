@@ -36,9 +36,9 @@ namespace Quatevia.Tools
         [MethodImpl(MethodImplOptions.NoInlining)]
         public byte[] Encrypt(byte[] data)
         {
-            ICryptoTransform encryptor = _keys.RijndaelManaged.CreateEncryptor(_keys.RijndaelManaged.Key, _keys.RijndaelManaged.IV);
+            using ICryptoTransform encryptor = _keys.RijndaelManaged.CreateEncryptor(_keys.RijndaelManaged.Key, _keys.RijndaelManaged.IV);
             MemoryStream output = new MemoryStream();
-            CryptoStream cryptoStream = new CryptoStream(output, encryptor, CryptoStreamMode.Write);
+            using CryptoStream cryptoStream = new CryptoStream(output, encryptor, CryptoStreamMode.Write);
             cryptoStream.Write(data, 0, data.Length);
             cryptoStream.FlushFinalBlock();
             return output.ToArray();
@@ -47,9 +47,9 @@ namespace Quatevia.Tools
         [MethodImpl(MethodImplOptions.NoInlining)]
         public byte[] Decrypt(byte[] data)
         {
-            ICryptoTransform decryptor = _keys.RijndaelManaged.CreateDecryptor(_keys.RijndaelManaged.Key, _keys.RijndaelManaged.IV);
+            using ICryptoTransform decryptor = _keys.RijndaelManaged.CreateDecryptor(_keys.RijndaelManaged.Key, _keys.RijndaelManaged.IV);
             MemoryStream input = new MemoryStream(data);
-            CryptoStream test = new CryptoStream(input, decryptor, CryptoStreamMode.Read);
+            using CryptoStream test = new CryptoStream(input, decryptor, CryptoStreamMode.Read);
             MemoryStream output = new MemoryStream();
             test.CopyTo(output);
             return output.ToArray();

@@ -14,13 +14,14 @@ namespace Quatevia.Tools.Tests
         }
 
         [Fact]
-        public void RsaPublicKeyDecryptsWhatEncryptMade()
+        public void RsaPublicKeyEncryptsForTheKeysOwnerAlone()
         {
             RSA rsa = new RSA();
+            Assert.DoesNotContain("<D>", rsa.PublicKey);
             byte[] data = Bytes(300);
-            byte[] encrypted = rsa.Encrypt(data);
+            byte[] encrypted = new RSA(rsa.PublicKey).Encrypt(data);
             Assert.Equal(3 * 128, encrypted.Length);
-            Assert.Equal(data, new RSA(rsa.PublicKey).Decrypt(encrypted));
+            Assert.Equal(data, rsa.Decrypt(encrypted));
             Assert.Empty(rsa.Encrypt(new byte[0]));
         }
 
