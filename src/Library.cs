@@ -140,10 +140,10 @@ namespace Quatevia.Tools
                 System.Uri _uri = null;
                 if (System.Uri.TryCreate(_proxyHost, UriKind.RelativeOrAbsolute, out _uri))
                 {
-                    bool isStandardPort = false;
+                    bool keepUriPort = false;
                     try
                     {
-                        isStandardPort = (_uri.Port != 80);
+                        keepUriPort = (_uri.Port != 80);
                     }
                     catch { }
 
@@ -154,7 +154,7 @@ namespace Quatevia.Tools
                     }
                     catch { }
 
-                    if (_proxyPort == 0 || isStandardPort)
+                    if (_proxyPort == 0 || keepUriPort)
                         wp = new System.Net.WebProxy(removedPortUri);
                     else
                         wp = new System.Net.WebProxy(removedPortUri, _proxyPort);

@@ -79,13 +79,13 @@ namespace Quatevia.Tools
             if (dst.Length < sizeOut)
                 throw new Exception(StringTable.GetString(226));
 
-            int i = 0, srcOffsetBis = srcOffset, dstOffsetCur = 0;
+            int i = 0, srcOffsetCur = srcOffset, dstOffsetCur = 0;
             while (i < loopCount)
             {
-                byte[] encrypted = _rsaCryptoServiceProvider.Encrypt(Library.GetByteArrayRange(src, srcOffsetBis, Math.Min(encryptableBlockSize, srcOffset + srcLength - srcOffsetBis)), false);
+                byte[] encrypted = _rsaCryptoServiceProvider.Encrypt(Library.GetByteArrayRange(src, srcOffsetCur, Math.Min(encryptableBlockSize, srcOffset + srcLength - srcOffsetCur)), false);
                 Library.CopyByteArray(encrypted, 0, dst, dstOffsetCur, encryptedBlockSize);
                 i++;
-                srcOffsetBis += encryptableBlockSize;
+                srcOffsetCur += encryptableBlockSize;
                 dstOffsetCur += encryptedBlockSize;
             }
             return sizeOut;

@@ -49,22 +49,22 @@ namespace Quatevia.Tools
         {
             using ICryptoTransform decryptor = _keys.RijndaelManaged.CreateDecryptor(_keys.RijndaelManaged.Key, _keys.RijndaelManaged.IV);
             MemoryStream input = new MemoryStream(data);
-            using CryptoStream test = new CryptoStream(input, decryptor, CryptoStreamMode.Read);
+            using CryptoStream cryptoStream = new CryptoStream(input, decryptor, CryptoStreamMode.Read);
             MemoryStream output = new MemoryStream();
-            test.CopyTo(output);
+            cryptoStream.CopyTo(output);
             return output.ToArray();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string Decrypt(string data)
         {
-            String[] data2 = data.Split('\\');
-            if (data2.Length > 0)
+            String[] stringData = data.Split('\\');
+            if (stringData.Length > 0)
             {
-                byte[] buffer = new byte[data2.Length];
-                for (int i = 0; i < data2.Length; i++)
+                byte[] buffer = new byte[stringData.Length];
+                for (int i = 0; i < stringData.Length; i++)
                 {
-                    if (!(Byte.TryParse(data2[i], out buffer[i])))
+                    if (!(Byte.TryParse(stringData[i], out buffer[i])))
                         throw new Exception(this.GetType().Name + StringTable.GetString(32));
                 }
                 return ByteConverter.GetString(Decrypt(buffer));
