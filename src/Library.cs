@@ -11,7 +11,7 @@ namespace Quatevia.Tools
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static WindowsVersion GetSystemVersion()
         {
-            if (OperatingSystemVersion == default(WindowsVersion))
+            if (OperatingSystemVersion == WindowsVersion.Uncalculated)
             {
                 OperatingSystemVersion = WindowsVersion.Unknown;
                 OperatingSystem os = Environment.OSVersion;
@@ -164,8 +164,7 @@ namespace Quatevia.Tools
 
                 if (_useAuthentification)
                 {
-                    System.Net.NetworkCredential info = new System.Net.NetworkCredential(_proxyUser, _proxyPassword);
-                    wp.Credentials = info;
+                    wp.Credentials = new System.Net.NetworkCredential(_proxyUser, _proxyPassword);
                 }
             }
             return wp;

@@ -47,8 +47,6 @@ namespace Quatevia.Tools
         {
 			if(data.Length == 0)
 				return data;
-            int encryptedBlockSize = _rsaCryptoServiceProvider.KeySize / 8;
-            int encryptableBlockSize = encryptedBlockSize - 11;
             int loopCount = data.Length / encryptableBlockSize;
             if (data.Length % encryptableBlockSize > 0)
                 loopCount++;
@@ -57,9 +55,7 @@ namespace Quatevia.Tools
             for (int i = 0; i < loopCount; i++)
             {
                 int srcOffset = i * encryptableBlockSize;
-                int srcOffsetEnd = srcOffset + encryptableBlockSize - 1;
-
-                byte[] encrypted = _rsaCryptoServiceProvider.Encrypt(Library.GetByteArrayRange(data, srcOffset, srcOffsetEnd - srcOffset + 1), false);
+                byte[] encrypted = _rsaCryptoServiceProvider.Encrypt(Library.GetByteArrayRange(data, srcOffset, encryptableBlockSize), false);
                 Library.CopyByteArray(encrypted, 0, result, i * encryptedBlockSize, encryptedBlockSize);
             }
             return result;
